@@ -4322,7 +4322,7 @@ namespace Intel.SSR.DataBase.Mdb
         public string ReadBXTRVPPssDeviceFields(Template1 template)
         {
             I2CInterface i2CInterface = null;
-            AccessType accessTyoe;
+            Intel.SSR.Hardware.Pss.AccessType accessTyoe;
             List<int> index;
             int devicePort;
             Pss pss;
@@ -4331,8 +4331,8 @@ namespace Intel.SSR.DataBase.Mdb
             {
                 // access_type must match an AccessType name exactly, case included, or the read
                 // returns NR.
-                accessTyoe = (AccessType)Enum.Parse(typeof(Intel.SSR.Hardware.Pss.AccessType), template.access_type);
-                if (accessTyoe == AccessType.PSS_ACCESS_TYPE_FTDI || accessTyoe == AccessType.PSS_ACCESS_TYPE_TI)
+                accessTyoe = (Intel.SSR.Hardware.Pss.AccessType)Enum.Parse(typeof(Intel.SSR.Hardware.Pss.AccessType), template.access_type);
+                if (accessTyoe == Intel.SSR.Hardware.Pss.AccessType.PSS_ACCESS_TYPE_FTDI || accessTyoe == Intel.SSR.Hardware.Pss.AccessType.PSS_ACCESS_TYPE_TI)
                 {
                     devicePort = Int32.Parse(template.device_index);
                     index = Intel.SSR.Services.I2C.FtdiDevice.FindDevicesByPropertyValue("Description", "Thumbking", true);
@@ -4342,7 +4342,7 @@ namespace Intel.SSR.DataBase.Mdb
                     // and 5 both open device 2.
                     i2CInterface = Intel.SSR.Services.I2C.I2CInterfaceFactory.OpenInterfaceFtdi(index[devicePort] / 2);
                 }
-                else if (accessTyoe == AccessType.PSS_ACCESS_TYPE_IPC)
+                else if (accessTyoe == Intel.SSR.Hardware.Pss.AccessType.PSS_ACCESS_TYPE_IPC)
                 {
                     devicePort = Int32.Parse(template.device_index);
                     i2CInterface = I2CInterfaceFactory.OpenIPCInteface(devicePort);
@@ -4380,14 +4380,14 @@ namespace Intel.SSR.DataBase.Mdb
         public string ReadPssDeviceFieldSocCpuI2c(Template1 template)
         {
             I2CInterface i2CInterface = null;
-            AccessType accessTyoe;
+            Intel.SSR.Hardware.Pss.AccessType accessTyoe;
             Pss pss;
             PssField pssField;
 
             ulong systemAddress;
             try
             {
-                accessTyoe = (AccessType)Enum.Parse(typeof(Intel.SSR.Hardware.Pss.AccessType), template.access_type);
+                accessTyoe = (Intel.SSR.Hardware.Pss.AccessType)Enum.Parse(typeof(Intel.SSR.Hardware.Pss.AccessType), template.access_type);
 
                 systemAddress = SytemINIoperations.GetSerialBusControlerAddress(
                     byte.Parse(Converter.Remove0x(template.device), System.Globalization.NumberStyles.HexNumber),
@@ -4420,14 +4420,14 @@ namespace Intel.SSR.DataBase.Mdb
         public string ReadPssDeviceFieldSocIpcI2c(Template1 template)
         {
             I2CInterface i2CInterface = null;
-            AccessType accessTyoe;
+            Intel.SSR.Hardware.Pss.AccessType accessTyoe;
             Pss pss;
             PssField pssField;
 
             ulong systemAddress;
             try
             {
-                accessTyoe = (AccessType)Enum.Parse(typeof(Intel.SSR.Hardware.Pss.AccessType), template.access_type);
+                accessTyoe = (Intel.SSR.Hardware.Pss.AccessType)Enum.Parse(typeof(Intel.SSR.Hardware.Pss.AccessType), template.access_type);
 
                 systemAddress = SytemINIoperations.GetSerialBusControlerAddress(
                     byte.Parse(Converter.Remove0x(template.device), System.Globalization.NumberStyles.HexNumber),
