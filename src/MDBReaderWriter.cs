@@ -2188,8 +2188,6 @@ namespace Intel.SSR.DataBase.Mdb
                         }
                         try
                         {
-                            // The fallback repeats the same ByteDataW call. Unlike the 0x6C
-                            // switches, there is no plain-write alternative here.
                             smbInterfcae.ByteDataW((byte)0x6e, (byte)0x0, (byte)0x0);
                         }
                         catch (Exception e1)
@@ -2197,7 +2195,7 @@ namespace Intel.SSR.DataBase.Mdb
                
                             try
                             {
-                                smbInterfcae.ByteDataW((byte)0x6e, (byte)0x0, (byte)0x0);
+                                smbInterfcae.ByteW((byte)0x6e, (byte)0x0);
                             }
                             catch (Exception e2)
                             {
