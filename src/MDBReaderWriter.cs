@@ -2699,12 +2699,12 @@ namespace Intel.SSR.DataBase.Mdb
 
 
                 // Retries the whole multi-byte read up to 20 times; any exception restarts it from
-                // the first byte. retData is not cleared between attempts, so bytes from a failed
-                // attempt stay in front of the next one.
+                // the first byte, with retData empty again.
                 for (int j = 0; j < loop_count; j++)
                 {
                     try
                     {
+                        retData = string.Empty;
                         for (int i = 0; i < Int32.Parse(template.size); i++)
                         {
                             temp_data = u5g.EepromReadByOffset((uint)((ulong)Converter.HexStringToUint(template.offset) + (ulong)i), (byte)1);
