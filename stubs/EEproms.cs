@@ -86,13 +86,7 @@ namespace Intel.SSR.Hardware.EEproms
 
         public byte[] ReadBuffer(byte offset, int size)
         {
-            i2c.Write(address, 0, offset);
-            byte[] data = new byte[size];
-            for (int i = 0; i < size; i++)
-            {
-                data[i] = i2c.ReadByte(address);
-            }
-            return data;
+            return i2c.ReadAt(address, offset, 2, size);
         }
 
         public void WriteBuffer(byte offset, byte[] buffer, int start, int size)
@@ -243,13 +237,7 @@ namespace Intel.SSR.Hardware.EEproms
         /// <summary>size bytes (up to four) at offset, written in offsetBytes bytes, the first read the least significant.</summary>
         public uint ReadDeviceByOffset(uint offset, int offsetBytes, byte size)
         {
-            i2c.Write(address, BitConverter.GetBytes(offset).Take(offsetBytes).Reverse().ToArray());
-            byte[] data = new byte[size];
-            for (int i = 0; i < size; i++)
-            {
-                data[i] = i2c.ReadByte(address);
-            }
-            return Converter.ByteArrayToUInt32(data);
+            return Converter.ByteArrayToUInt32(i2c.ReadAt(address, (int)offset, offsetBytes, size));
         }
     }
 
@@ -323,13 +311,7 @@ namespace Intel.SSR.Hardware.EEproms
 
         public byte[] Read(int offset, int count)
         {
-            i2c.Write(address, BitConverter.GetBytes(offset).Take(offsetBytes).Reverse().ToArray());
-            byte[] data = new byte[count];
-            for (int i = 0; i < count; i++)
-            {
-                data[i] = i2c.ReadByte(address);
-            }
-            return data;
+            return i2c.ReadAt(address, offset, offsetBytes, count);
         }
     }
 

@@ -151,8 +151,7 @@ namespace Intel.SSR.Hardware.Fru
             byte hi = (byte)(offset >> 8), lo = (byte)offset;
             if (i2c != null)
             {
-                i2c.Write(address, hi, lo);
-                return Enumerable.Range(0, count).Select(i => i2c.ReadByte(address)).ToArray();
+                return i2c.ReadAt(address, offset, 2, count);
             }
             if (location == EEpromSMBUSLocation.UNCORE_SMBUS_ALT)
             {

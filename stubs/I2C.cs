@@ -68,8 +68,14 @@ namespace Intel.SSR.Services.I2C
         /// <summary>size bytes (up to four) from offset on, the first the least significant.</summary>
         public uint ReadUInt32(byte address, byte offset, int size)
         {
-            Bus.Write(address, offset);
-            return tutilities.Converter.ByteArrayToUInt32(Bus.Read(address, size));
+            return tutilities.Converter.ByteArrayToUInt32(ReadAt(address, offset, 1, size));
+        }
+
+        /// <summary>count bytes from offset on; the offset is written in offsetBytes bytes, the most significant first.</summary>
+        public byte[] ReadAt(byte address, int offset, int offsetBytes, int count)
+        {
+            Bus.Write(address, BitConverter.GetBytes(offset).Take(offsetBytes).Reverse().ToArray());
+            return Bus.Read(address, count);
         }
 
         public void Close()

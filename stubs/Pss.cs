@@ -1,7 +1,6 @@
 // Stand-in for the PSS library: the fields of a PSS EEPROM read over an I2C master. The layout
 // is the plainest: field n is 16 bytes of text at offset 16 * n.
 using System;
-using System.Linq;
 using System.Text;
 using Intel.SSR.Services.I2C;
 
@@ -52,8 +51,7 @@ namespace Intel.SSR.Hardware.Pss
         {
             int offset = (int)type * FieldSize;
             bool twoBytes = accessType == AccessType.psscpusoci2ctwobyteoffset || accessType == AccessType.psssoci2ctwobyteoffset;
-            i2c.Write(address, twoBytes ? new[] { (byte)(offset >> 8), (byte)offset } : new[] { (byte)offset });
-            byte[] data = Enumerable.Range(0, FieldSize).Select(i => i2c.ReadByte(address)).ToArray();
+            byte[] data = i2c.ReadAt(address, offset, twoBytes ? 2 : 1, FieldSize);
             return new PssField() { FieldValue = Encoding.Latin1.GetString(data).TrimEnd('\0', '\xff') };
         }
     }
