@@ -86,7 +86,7 @@ namespace tutilities
 
         public static string GetStringValueAfterMaskAndShift(string hexValue, uint mask, int shift)
         {
-            return GetStringValueAfterMaskAndShift((uint)(ulong.Parse(Converter.Remove0x(hexValue), NumberStyles.HexNumber) & mask), mask, shift);
+            return ((ulong.Parse(Converter.Remove0x(hexValue), NumberStyles.HexNumber) & mask) >> shift).ToString("x8");
         }
 
         public static uint RegisterReverse(uint value)

@@ -56,10 +56,10 @@ namespace Mdb.Tests
         }
 
         /// <summary>A device section of System.ini.</summary>
-        protected static string[] IniDevice(string name, string did, string bus, string device, string function, string bar0, string memSpace = "MemoryMapped")
+        protected static string[] IniDevice(string name, string did, string bus, string device, string function, string bar0)
         {
             return new[] { "[" + name + "]", "VendorId=8086", "DeviceId=" + did, "Bus=" + bus, "Device=" + device,
-                           "Function=" + function, "MemSpace=" + memSpace, "Bar0=" + bar0 };
+                           "Function=" + function, "MemSpace=MemoryMapped", "Bar0=" + bar0 };
         }
 
         protected static byte[] Bytes(int count, Func<int, int> value)
