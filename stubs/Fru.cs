@@ -148,7 +148,6 @@ namespace Intel.SSR.Hardware.Fru
 
         private byte[] Read(int offset, int count)
         {
-            byte hi = (byte)(offset >> 8), lo = (byte)offset;
             if (i2c != null)
             {
                 return i2c.ReadAt(address, offset, 2, count);
@@ -164,7 +163,7 @@ namespace Intel.SSR.Hardware.Fru
                 }
                 return data.ToArray();
             }
-            smbus.ByteDataW(address, hi, lo);
+            smbus.ByteDataW(address, (byte)(offset >> 8), (byte)offset);
             return Enumerable.Range(0, count).Select(i => smbus.ByteR(address)).ToArray();
         }
     }

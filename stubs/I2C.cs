@@ -86,16 +86,6 @@ namespace Intel.SSR.Services.I2C
 
     public static class I2CInterfaceFactory
     {
-        private static Bus Find<T>(IDictionary<T, Bus> buses, T key, string what)
-        {
-            Bus bus;
-            if (!buses.TryGetValue(key, out bus))
-            {
-                throw new IOException(what + " is not connected");
-            }
-            return bus;
-        }
-
         private static Bus Find(IList<Adapter> adapters, int index, string what)
         {
             if (index < 0 || index >= adapters.Count)
@@ -140,7 +130,12 @@ namespace Intel.SSR.Services.I2C
             {
                 throw new ArgumentNullException("hif");
             }
-            return new I2CInterface(Find(Board.ControllerI2c, address, string.Format("I2C controller at {0:x}", address)));
+            Bus bus;
+            if (!Board.ControllerI2c.TryGetValue(address, out bus))
+            {
+                throw new IOException(string.Format("I2C controller at {0:x} is not connected", address));
+            }
+            return new I2CInterface(bus);
         }
 
         public static I2CInterface OpenInterfaceDevaSys(int card)
