@@ -1199,12 +1199,12 @@ namespace Intel.SSR.DataBase.Mdb
             {
                 //Access the parent intec device
                 IIntecDevice device = IntecInterfaceControl.GetUsbInerfaceObj();
-                device.Open(0);
+                device.Open(cardNumber);
 
                 //Save the serial number for future calls by childs, if exist
-                intecParentsn = device.GetDeviceSerialNumber(0);
+                intecParentsn = device.GetDeviceSerialNumber(cardNumber);
 
-                return device.GetDeviceSerialNumber(0);
+                return device.GetDeviceSerialNumber(cardNumber);
             }
             return "NR";
 
@@ -1273,7 +1273,7 @@ namespace Intel.SSR.DataBase.Mdb
         /// <returns></returns>
         private string ReadMSRRegister(Template1 template, stlibs.stlibs m)
         {
-            ushort msrAddress = (ushort)Converter.HexStringToUint(template.offset);
+            uint msrAddress = Converter.HexStringToUint(template.offset);
             ulong msrValue = 0;
             try
             {

@@ -65,6 +65,16 @@ namespace Mdb.Tests
         }
 
         [Fact]
+        public void MsrAboveSixteenBitsIsReadAtItsFullAddress()
+        {
+            var reader = Connect(Itp);
+            Board.Msrs[0xC0000080] = 0xD01;
+            Board.Msrs[0x80] = 0x5;
+
+            Assert.Equal("0000000000000d01", Read(reader, Register("msr", "C0000080", "ffffffffffffffff")));
+        }
+
+        [Fact]
         public void ItpIdentityAndAnAllZeroSerialNumber()
         {
             var reader = Connect(Itp);
@@ -111,6 +121,17 @@ namespace Mdb.Tests
                 Intec(reader, "intec_device_name", 0), Intec(reader, "intec_device_version", 0), Intec(reader, "intec_device_isthconnected", 0)));
             Assert.Equal("INT-1", Intec(reader, "intec_serial_number", -1));
             Assert.Equal("INT-1", Intec(reader, "parent_serial_number", 0));
+        }
+
+        [Fact]
+        public void IntecSerialIsReadFromTheCardsParentAndHandedToItsChild()
+        {
+            var reader = Connect(Sml);
+            Board.Intec.Add(new IntecDevice() { SerialNumber = "ISN-A" });
+            Board.Intec.Add(new IntecDevice() { SerialNumber = "ISN-B", Childs = { new IntecChildDevice() } });
+
+            Assert.Equal("ISN-B", reader.ReadTemplate1(new Template1() { access_type = "intec_serial_number" }, 1, -1, Log, null));
+            Assert.Equal("ISN-B", reader.ReadTemplate1(new Template1() { access_type = "parent_serial_number" }, 1, 0, Log, null));
         }
 
         [Fact]
