@@ -148,6 +148,7 @@ namespace Intel.SSR.Services.I2C
             return new I2CInterface(Find(Board.IpcI2c, index, "IPC I2C"));
         }
 
+        /// <summary>The I2C of FTDI device number device (in Board.Ftdi).</summary>
         public static I2CInterface OpenInterfaceFtdi(int device)
         {
             return new I2CInterface(Find(Board.Ftdi, device, "FTDI device"));
@@ -164,7 +165,10 @@ namespace Intel.SSR.Services.I2C
 
     public static class FtdiDevice
     {
-        /// <summary>The indexes of the FTDI devices whose property (only "Description" is known) equals value.</summary>
+        /// <summary>
+        /// The port indexes of the FTDI devices whose property (only "Description" is known) equals
+        /// value: device k (in Board.Ftdi) has the two ports 2k and 2k+1.
+        /// </summary>
         public static List<int> FindDevicesByPropertyValue(string property, string value, bool ignoreCase)
         {
             if (property != "Description")
@@ -172,7 +176,8 @@ namespace Intel.SSR.Services.I2C
                 throw new ArgumentException("Unknown FTDI property " + property);
             }
             StringComparison comparison = ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
-            return Enumerable.Range(0, Board.Ftdi.Count).Where(i => string.Equals(Board.Ftdi[i].Description, value, comparison)).ToList();
+            return Enumerable.Range(0, Board.Ftdi.Count).Where(k => string.Equals(Board.Ftdi[k].Description, value, comparison))
+                             .SelectMany(k => new[] { 2 * k, 2 * k + 1 }).ToList();
         }
     }
 

@@ -208,9 +208,10 @@ namespace Mdb.Tests
         {
             var reader = Connect(Sml);
             Board.Ftdi.Add(new Adapter() { Description = "Other" });
+            Board.Ftdi.Add(new Adapter() { Description = "Other" });
             Board.Ftdi.Add(new Adapter() { Description = "Thumbking", Bus = { [0xA8] = Pss("RVP", "FAB B") } });
-            Board.Ftdi.Add(new Adapter() { Description = "Thumbking" });
 
+            Assert.Equal("FAB B", Read(reader, PssRecord("bxt_rvp_faba_i2c_dbg_0", "BOARD_FAB", "0")));
             Assert.Equal("FAB B", Read(reader, PssRecord("bxt_rvp_fabb_i2c_dbg_0", "BOARD_FAB", "1")));
             Assert.Equal("NR", Read(reader, PssRecord("bxt_rvp_faba_i2c_dbg_0", "BOARD_FAB", "2")));
         }
