@@ -61,9 +61,14 @@ namespace Intel.SSR.Formats.Fru
             return bytes;
         }
 
-        // Type 3 is 8-bit text, type 2 packed 6-bit ASCII; binary and BCD fields are given in hex.
+        // Type 3 is 8-bit text, type 2 packed 6-bit ASCII, type 1 BCD plus (a nibble a character,
+        // the high one first; D-F are reserved and not read); binary fields are given in hex.
         private static string Decode(int type, byte[] field)
         {
+            if (type == 1)
+            {
+                return string.Concat(field.SelectMany(b => new[] { b >> 4, b & 0x0F }).Select(n => "0123456789 -."[n]));
+            }
             if (type == 3)
             {
                 return Encoding.Latin1.GetString(field);
