@@ -34,7 +34,6 @@ namespace Example
             Console.WriteLine("smbusbytemode 30/10:      " + reader.ReadTemplate1(smbus, log, null));
             Console.WriteLine("config 0:1f.0 device id:  " + reader.ReadTemplate1(config, log, null));
             reader.WriteTemplate1(write, log, null);
-            Console.WriteLine("EEPROM a0/20 written:     de,ad,be,ef");
             Console.WriteLine("EEPROM a0/20 read back:   " + reader.ReadTemplate1(readBack, log, null));
         }
     }

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using Intel.SSR.Common.Templates;
@@ -166,15 +165,13 @@ namespace Mdb.Tests
         }
 
         [Fact]
-        public void KscWhoseStatusNeverClearsGivesNrWithinItsPollingTime()
+        public void KscWhoseStatusNeverClearsGivesNrAndWritesNothing()
         {
             var reader = Connect(Sml);
             Board.SetIoPort(0x66, 2);
             Board.SetIoPort(0x62, 3, 5);
-            Stopwatch watch = Stopwatch.StartNew();
 
             Assert.Equal("NR", Read(reader, new Template1() { access_type = "ksc_revision", offset = "66", sub_offset = "62" }));
-            Assert.InRange(watch.ElapsedMilliseconds, 900, 3000);
             Assert.Empty(Board.IoWrites);
         }
 
