@@ -296,8 +296,8 @@ namespace Intel.SSR.DataBase.Mdb
         {
             try
             {
-                // Unknown access types are ignored silently, and writes report no failure either
-                // because the writers swallow their exceptions.
+                // Unknown access types are ignored silently; a writer's failure is thrown to the
+                // caller.
                 switch (template.access_type.ToLower())
                 {
                     case "write_eeprom_value_primary_smbus_one_byte_offset":
@@ -3139,8 +3139,8 @@ namespace Intel.SSR.DataBase.Mdb
             catch (Exception)
             {
             }
-            // When nothing was parsed, data is still null and this line throws outside any catch.
-            m.wtdebug(string.Format("Can not read VcdI2cDevice address: {0:x8} , offset:{1:x8}", data[5], Converter.HexStringToUint(template.offset)));
+            // When spare1 gave no sixth value, the log line shows address 0.
+            m.wtdebug(string.Format("Can not read VcdI2cDevice address: {0:x8} , offset:{1:x8}", data != null && data.Length > 5 ? data[5] : 0, Converter.HexStringToUint(template.offset)));
             return ConstData.NR;
         }
 
@@ -3233,9 +3233,7 @@ namespace Intel.SSR.DataBase.Mdb
             catch (Exception)
             {
             }
-            // Same null-data risk as in Fx3VcdI2cDevice when the spare1 parse fails before data is
-            // assigned.
-            m.wtdebug(string.Format("Can not read VcdI2cDevice address: {0:x8} , offset:{1:x8}", data[5], Converter.HexStringToUint(template.offset)));
+            m.wtdebug(string.Format("Can not read VcdI2cDevice address: {0:x8} , offset:{1:x8}", data != null && data.Length > 5 ? data[5] : 0, Converter.HexStringToUint(template.offset)));
             return ConstData.NR;
         }
 
@@ -3614,6 +3612,7 @@ namespace Intel.SSR.DataBase.Mdb
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
@@ -3648,6 +3647,7 @@ namespace Intel.SSR.DataBase.Mdb
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -3678,7 +3678,7 @@ namespace Intel.SSR.DataBase.Mdb
                 // extrabytes supplies three bytes to the EEPROM constructor, so at least three
                 // values are required.
                 EEprom_AT24C02 eep = new EEprom_AT24C02(extraBytesList[0], extraBytesList[1], extraBytesList[2], _hif);
-                // Up to 3 write attempts, 10 ms apart; the final failure is swallowed.
+                // Up to 3 write attempts, 10 ms apart; the final failure is thrown to the caller.
                 for (int i = 0; i < retry; i++)
                 {
                     try
@@ -3686,7 +3686,7 @@ namespace Intel.SSR.DataBase.Mdb
                         eep.EepromWriteByOffset(writeBuffer, byte.Parse(Converter.Remove0x(template.offset), System.Globalization.NumberStyles.HexNumber), Int32.Parse(template.size));
                         break;
                     }
-                    catch (Exception)
+                    catch (Exception) when (i < retry - 1)
                     {
                         Thread.Sleep(10);
                     }
@@ -3694,6 +3694,7 @@ namespace Intel.SSR.DataBase.Mdb
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

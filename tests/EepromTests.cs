@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Intel.SSR.Common.Templates;
 using Stubs;
@@ -168,7 +169,7 @@ namespace Mdb.Tests
         }
 
         [Fact]
-        public void PrimarySmbusEepromIsWrittenAndReadBackAsValueAndText()
+        public void PrimarySmbusEepromIsWrittenAndReadBackAsValueAndTextAndAFailedWriteThrows()
         {
             var reader = Connect(Sml);
             Board.Smbus[0xA0] = new Slave(new byte[256]);
@@ -178,10 +179,12 @@ namespace Mdb.Tests
             reader.WriteTemplate1(write, Log, null);
             Assert.Equal("00434241", Read(reader, Eeprom("read_eeprom_value_primary_smbus_one_byte_offset", "10", "3")));
             Assert.Equal("ABC", Read(reader, Eeprom("read_eeprom_value_primary_smbus_one_byte_offset_convert_to_ascii", "10", "4")));
+            write.spare1 = "a2";
+            Assert.ThrowsAny<Exception>(() => reader.WriteTemplate1(write, Log, null));
         }
 
         [Fact]
-        public void SecondarySmbusEepromBehindTheBridgeIsWrittenAndReadBack()
+        public void SecondarySmbusEepromBehindTheBridgeIsWrittenAndReadBackAndAFailedWriteThrows()
         {
             var reader = Connect(Sml);
             Bus secondary = new Bus() { [0xA4] = new Slave(new byte[256]) };
@@ -195,10 +198,12 @@ namespace Mdb.Tests
             reader.WriteTemplate1(write, Log, null);
             Assert.Equal(new byte[] { 0xBE, 0xEF }, secondary[0xA4].Data.Skip(0x20).Take(2));
             Assert.Equal("0000efbe", Read(reader, read));
+            write.extrabytes = "f2;30;a6";
+            Assert.ThrowsAny<Exception>(() => reader.WriteTemplate1(write, Log, null));
         }
 
         [Fact]
-        public void DevaSysEepromIsWrittenAndReadBackOnItsCard()
+        public void DevaSysEepromIsWrittenAndReadBackOnItsCardAndAFailedWriteThrows()
         {
             var reader = Connect(Sml);
             Board.DevaSys.Add(new Adapter());
@@ -209,6 +214,7 @@ namespace Mdb.Tests
             reader.WriteTemplate1(write, Log, 1);
             Assert.Equal("00003412", Read(reader, Eeprom("read_eeprom_value_devasys_two_bytes_offset", "40", "2"), 1));
             Assert.Equal("NR", Read(reader, Eeprom("read_eeprom_value_devasys_two_bytes_offset", "40", "2"), 2));
+            Assert.ThrowsAny<Exception>(() => reader.WriteTemplate1(write, Log, 2));
         }
     }
 }

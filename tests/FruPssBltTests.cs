@@ -159,12 +159,16 @@ namespace Mdb.Tests
         }
 
         [Fact]
-        public void VcdI2cDeviceRegisterIsMaskedAndShifted()
+        public void VcdI2cDeviceRegisterIsMaskedAndShiftedAndNoSpare1GivesNr()
         {
             var reader = Connect(DwordIo);
             Board.ControllerI2c[Bar + 0x100] = new Bus() { [0xD2] = new Slave(Bytes(256, i => i)) };
 
-            Assert.Equal("00000011", Read(reader, Masked(ControllerRecord("vcdi2cdevice", "100;1;2;3;4;d2"), "10", "2", "ff00", "8")));
+            Template1 record = Masked(ControllerRecord("vcdi2cdevice", "100;1;2;3;4;d2"), "10", "2", "ff00", "8");
+
+            Assert.Equal("00000011", Read(reader, record));
+            record.spare1 = null;
+            Assert.Equal("NR", Read(reader, record));
         }
 
         [Fact]
@@ -177,7 +181,7 @@ namespace Mdb.Tests
         }
 
         [Fact]
-        public void Fx3VcdI2cDeviceRegisterAndAMissingController()
+        public void Fx3VcdI2cDeviceRegisterAMissingControllerAndAShortSpare1()
         {
             var reader = Connect(DwordIo, Fx3);
             Board.ControllerI2c[0x300] = new Bus() { [0xD2] = new Slave(Bytes(256, i => i)) };
@@ -185,6 +189,8 @@ namespace Mdb.Tests
 
             Assert.Equal("00000020", Read(reader, record));
             record.spare1 = "400;1;2;3;4;d2";
+            Assert.Equal("NR", Read(reader, record));
+            record.spare1 = "300;d2";
             Assert.Equal("NR", Read(reader, record));
         }
 
