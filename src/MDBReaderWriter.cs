@@ -2977,6 +2977,10 @@ namespace Intel.SSR.DataBase.Mdb
             {
                 return ConstData.NR;
             }
+            finally
+            {
+                I2CInterfaceFactory.CloseInterface(i2CInterface);
+            }
         }
 
         public string Fx3FruVcdI2cDeviceTwoBytesOffset(Template1 template, int cardNumber)
@@ -3011,6 +3015,10 @@ namespace Intel.SSR.DataBase.Mdb
             catch (Exception)
             {
                 return ConstData.NR;
+            }
+            finally
+            {
+                I2CInterfaceFactory.CloseInterface(i2CInterface);
             }
         }
 
@@ -3048,6 +3056,10 @@ namespace Intel.SSR.DataBase.Mdb
             {
                 return ConstData.NR;
             }
+            finally
+            {
+                I2CInterfaceFactory.CloseInterface(i2CInterface);
+            }
         }
 
         public string FruVcdI2cDevice(Template1 template, int cardNumber)
@@ -3084,6 +3096,10 @@ namespace Intel.SSR.DataBase.Mdb
             catch (Exception)
             {
                 return ConstData.NR;
+            }
+            finally
+            {
+                I2CInterfaceFactory.CloseInterface(i2CInterface);
             }
         }
 
@@ -3181,6 +3197,10 @@ namespace Intel.SSR.DataBase.Mdb
             catch (Exception)
             {
             }
+            finally
+            {
+                I2CInterfaceFactory.CloseInterface(vi2Cdevice);
+            }
             return ConstData.NR;
 
         }
@@ -3260,6 +3280,7 @@ namespace Intel.SSR.DataBase.Mdb
             }
             catch (Exception)
             {
+                SmbusInterfaceFactory.CloseInterface(i2cInterface);
                 return ConstData.NR;
             }
             try
