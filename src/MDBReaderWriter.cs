@@ -781,8 +781,8 @@ namespace Intel.SSR.DataBase.Mdb
                 i2cInterface = SmbusInterfaceFactory.OpenInterface(_hif);
                 // Writes the 4-byte offset (little-endian from BitConverter) with command 1 before
                 // the block read.
-                i2cInterface.BlockWrite(i2cLocation, (byte)1, address);
-                retBuffer = i2cInterface.BlockRead(i2cLocation, (byte) '\0');
+                i2cInterface.BlockWrite(i2cLocation, 1, address);
+                retBuffer = i2cInterface.BlockRead(i2cLocation, 0);
                 if (retBuffer.Length > 0)
                 {
                     // The first block-read byte is dropped and the rest becomes the data. An empty
@@ -897,7 +897,7 @@ namespace Intel.SSR.DataBase.Mdb
                 getCommand = byte.Parse(Converter.Remove0x(template.sub_offset), System.Globalization.NumberStyles.HexNumber);
                 _hif = GetTargetHostInterface();
 
-                KscCheckStatus(_hif, commandOffset, (byte)2, (byte)0);
+                KscCheckStatus(_hif, commandOffset, 2, 0);
 
                 // Waits until bit 1 of the status port is clear, then writes the enable command.
                 // Two reads from the data port then give the MSB and LSB.
@@ -1025,7 +1025,7 @@ namespace Intel.SSR.DataBase.Mdb
         {
             try
             {
-                return IpcConnection.DeviceService.DeviceDebugPortInfo.SerialNum.Trim().ToString();
+                return IpcConnection.DeviceService.DeviceDebugPortInfo.SerialNum.Trim();
             }
             catch (Exception)
             {
@@ -1041,7 +1041,7 @@ namespace Intel.SSR.DataBase.Mdb
         {
             try
             {
-                return IpcConnection.DeviceService.DeviceDebugPortInfo.SwRevision.Trim().ToString();
+                return IpcConnection.DeviceService.DeviceDebugPortInfo.SwRevision.Trim();
             }
             catch (Exception)
             {
@@ -1057,7 +1057,7 @@ namespace Intel.SSR.DataBase.Mdb
         {
             try
             {
-                return IpcConnection.DeviceService.DeviceDebugPortInfo.FwRevision.Trim().ToString();
+                return IpcConnection.DeviceService.DeviceDebugPortInfo.FwRevision.Trim();
             }
             catch (Exception)
             {
@@ -1073,7 +1073,7 @@ namespace Intel.SSR.DataBase.Mdb
         {
             try
             {
-                return IpcConnection.DeviceService.DeviceDebugPortInfo.Type.Trim().ToString();
+                return IpcConnection.DeviceService.DeviceDebugPortInfo.Type.Trim();
             }
             catch (Exception)
             {
@@ -1283,15 +1283,15 @@ namespace Intel.SSR.DataBase.Mdb
                 {
                     if (this.requestedHInterface[0] == HostInterfaceType.HOST_INTERFACE_TYPE_PROBE_SML1PCH_1)
                     {
-                        msrValue = ProbeCPUInterfaceControl.GetHostCPU().ReadMsr(0, (uint)msrAddress);
+                        msrValue = ProbeCPUInterfaceControl.GetHostCPU().ReadMsr(0, msrAddress);
                     }
                     else if (this.requestedHInterface[0] == HostInterfaceType.HOST_INTERFACE_TYPE_PROBE_ITP)
                     {
-                        msrValue = ProbeCPUInterfaceControl.GetItpProbe().ReadMsr(0, (uint)msrAddress);
+                        msrValue = ProbeCPUInterfaceControl.GetItpProbe().ReadMsr(0, msrAddress);
                     }
                     else if (this.requestedHInterface[0] == HostInterfaceType.HOST_INTERFACE_TYPE_PROBE_IPC)
                     {
-                        msrValue = ProbeCPUInterfaceControl.GetIpcProbe().ReadMsr(0, (uint)msrAddress);
+                        msrValue = ProbeCPUInterfaceControl.GetIpcProbe().ReadMsr(0, msrAddress);
                     }
                 }
                 return RegistersMaster.GetStringValueAfterMaskAndShift(msrValue,
@@ -1979,13 +1979,13 @@ namespace Intel.SSR.DataBase.Mdb
                     smbInterfcae = SmbusInterfaceFactory.OpenInterface(w_SMBUShif);
                     try
                     {
-                        smbInterfcae.ByteDataW((byte)0x6c, (byte)0x0, (byte)0x0);
+                        smbInterfcae.ByteDataW(0x6c, 0x0, 0x0);
                     }
                     catch (Exception e1)
                     {
                         try
                         {
-                            smbInterfcae.QuickWR((byte)0x6c);
+                            smbInterfcae.QuickWR(0x6c);
                         }
                         catch (Exception e2)
                         {
@@ -2167,13 +2167,13 @@ namespace Intel.SSR.DataBase.Mdb
                     {
                         try
                         {
-                            smbInterfcae.ByteDataW((byte)0x6c, (byte)0x0, (byte)0x0);
+                            smbInterfcae.ByteDataW(0x6c, 0x0, 0x0);
                         }
                         catch (Exception e)
                         {
                             try
                             {
-                                smbInterfcae.ByteW((byte)0x6c, (byte)0x0);
+                                smbInterfcae.ByteW(0x6c, 0x0);
                             }
                             catch (Exception e1)
                             {
@@ -2188,14 +2188,14 @@ namespace Intel.SSR.DataBase.Mdb
                         }
                         try
                         {
-                            smbInterfcae.ByteDataW((byte)0x6e, (byte)0x0, (byte)0x0);
+                            smbInterfcae.ByteDataW(0x6e, 0x0, 0x0);
                         }
                         catch (Exception e1)
                         {
                
                             try
                             {
-                                smbInterfcae.ByteW((byte)0x6e, (byte)0x0);
+                                smbInterfcae.ByteW(0x6e, 0x0);
                             }
                             catch (Exception e2)
                             {
@@ -2212,13 +2212,13 @@ namespace Intel.SSR.DataBase.Mdb
                         }
                         try
                         {
-                            smbInterfcae.ByteDataW((byte)0x6c, (byte)0x0, (byte)0x0);
+                            smbInterfcae.ByteDataW(0x6c, 0x0, 0x0);
                         }
                         catch (Exception e1)
                         {
                             try
                             {
-                                smbInterfcae.ByteW((byte)0x6c, (byte)0x0);
+                                smbInterfcae.ByteW(0x6c, 0x0);
                             }
                             catch (Exception e2)
                             {
@@ -2632,7 +2632,7 @@ namespace Intel.SSR.DataBase.Mdb
 
                 for (int i = 0; i < Int32.Parse(template.size); i++)
                 {
-                    temp_data = pex_plx.EepromReadByOffset((uint)((ulong)Converter.HexStringToUint(template.offset) + (ulong)i));
+                    temp_data = pex_plx.EepromReadByOffset(Converter.HexStringToUint(template.offset) + (uint)i);
 
                     // Each new byte is prepended, so the resulting hex string is little-endian:
                     // bytes 0x12 then 0x34 give "3412".
@@ -2707,7 +2707,7 @@ namespace Intel.SSR.DataBase.Mdb
                         retData = string.Empty;
                         for (int i = 0; i < Int32.Parse(template.size); i++)
                         {
-                            temp_data = u5g.EepromReadByOffset((uint)((ulong)Converter.HexStringToUint(template.offset) + (ulong)i), (byte)1);
+                            temp_data = u5g.EepromReadByOffset(Converter.HexStringToUint(template.offset) + (uint)i, 1);
 
                             // Bytes are prepended, which gives a little-endian hex string, as in
                             // ReadType3.
@@ -2749,7 +2749,7 @@ namespace Intel.SSR.DataBase.Mdb
             {
                 try
                 {
-                    fuseData = itp2.FuseReadLogical((LNode)itp2.LUncores[did], sameFieldDifferentNames[i].Trim(), fieldName);
+                    fuseData = itp2.FuseReadLogical(itp2.LUncores[did], sameFieldDifferentNames[i].Trim(), fieldName);
                     fuseDataRecieved = true;
                     break;
                 }
@@ -2781,7 +2781,7 @@ namespace Intel.SSR.DataBase.Mdb
             {
                 try
                 {
-                    fuseData = itp2.FuseReadPhysical((LNode)itp2.LUncores[did], sameFieldDifferentNames[i].Trim(), fieldName);
+                    fuseData = itp2.FuseReadPhysical(itp2.LUncores[did], sameFieldDifferentNames[i].Trim(), fieldName);
                     fuseDataRecieved = true;
                     break;
                 }
@@ -2909,7 +2909,7 @@ namespace Intel.SSR.DataBase.Mdb
             try
             {
                 ITP2commands itp2 = GetItp2Obj();
-                buf = itp2.ReadCRB32((LNode)itp2.LCores[0],
+                buf = itp2.ReadCRB32(itp2.LCores[0],
                                                     Converter.HexStringToUint(template.offset)
                                                     );
 
@@ -4170,7 +4170,7 @@ namespace Intel.SSR.DataBase.Mdb
             {
                 // Every failure, not only a missing System.ini entry, is logged with this message
                 // and returns NR.
-                m.wtdebug(string.Format("Can not get [Bus, Device, function] data from System.ini file"));
+                m.wtdebug("Can not get [Bus, Device, function] data from System.ini file");
             }
             return retVal;
         }
