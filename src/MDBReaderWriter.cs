@@ -1811,10 +1811,10 @@ namespace Intel.SSR.DataBase.Mdb
             {
                 _hif = GetTargetHostInterface();
                 i2cInterface = SmbusInterfaceFactory.OpenInterface(_hif);
-                byte[] temp = i2cInterface.BlockRead(byte.Parse(Converter.Remove0x(template.spare1), System.Globalization.NumberStyles.HexNumber), (byte)Converter.HexStringToUint(template.offset));
+                byte[] retBuffer = i2cInterface.BlockRead(byte.Parse(Converter.Remove0x(template.spare1), System.Globalization.NumberStyles.HexNumber), (byte)Converter.HexStringToUint(template.offset));
                 // Block-read byte 0 is skipped; the 32-bit value starts at index 1, so at least 5
                 // bytes must come back or this throws and yields NR.
-                return RegistersMaster.GetStringValueAfterMaskAndShift(BitConverter.ToUInt32(temp, 1),
+                return RegistersMaster.GetStringValueAfterMaskAndShift(BitConverter.ToUInt32(retBuffer, 1),
                                                                                                         Converter.HexStringToUint(template.mask),
                                                                                                         Int32.Parse(template.shift));
             }
@@ -2773,7 +2773,7 @@ namespace Intel.SSR.DataBase.Mdb
             fieldName.Add(template.comments);
             List<Intel.DAL.Common.BinaryUtilities.BitData> fuseData = null;
             itp2 = GetItp2Obj();
-            Exception fuseReadLogicalException = null;
+            Exception fuseReadPhysicalException = null;
             string[] sameFieldDifferentNames = template.spare3.Split(new char[] { ';' });
             bool fuseDataRecieved = false;
 
@@ -2787,12 +2787,12 @@ namespace Intel.SSR.DataBase.Mdb
                 }
                 catch (Exception e)
                 {
-                    fuseReadLogicalException = e;
+                    fuseReadPhysicalException = e;
                 }
             }
             if (fuseDataRecieved == false)
             {
-                throw fuseReadLogicalException;
+                throw fuseReadPhysicalException;
             }
             return String.Format("{0:x8}", fuseData[0].Data[0]);
         }
@@ -3140,8 +3140,8 @@ namespace Intel.SSR.DataBase.Mdb
                         {
                             data[j] = uint.Parse(Converter.Remove0x(values[j]), System.Globalization.NumberStyles.HexNumber);
                         }
-                        VcdI2Cdevice defPltRstClockGen9112 = new VcdI2Cdevice(_hif, baseAddress, data[0], data[1], data[2], data[3], data[4], data[5]);
-                        retData = defPltRstClockGen9112.ReadDeviceByOffset(Converter.HexStringToUint(template.offset), 1, (byte)Int32.Parse(template.size));
+                        VcdI2Cdevice vcdDevice = new VcdI2Cdevice(_hif, baseAddress, data[0], data[1], data[2], data[3], data[4], data[5]);
+                        retData = vcdDevice.ReadDeviceByOffset(Converter.HexStringToUint(template.offset), 1, (byte)Int32.Parse(template.size));
                         return RegistersMaster.GetStringValueAfterMaskAndShift(retData,
                                                                                             Converter.HexStringToUint(template.mask),
                                                                                             Int32.Parse(template.shift));
@@ -3239,8 +3239,8 @@ namespace Intel.SSR.DataBase.Mdb
                         {
                             data[j] = uint.Parse(Converter.Remove0x(values[j]), System.Globalization.NumberStyles.HexNumber);
                         }
-                        VcdI2Cdevice defPltRstClockGen9112 = new VcdI2Cdevice(_hif, baseAddress, data[0], data[1], data[2], data[3], data[4], data[5]);
-                        retData = defPltRstClockGen9112.ReadDeviceByOffset(Converter.HexStringToUint(template.offset), 1, (byte)Int32.Parse(template.size));
+                        VcdI2Cdevice vcdDevice = new VcdI2Cdevice(_hif, baseAddress, data[0], data[1], data[2], data[3], data[4], data[5]);
+                        retData = vcdDevice.ReadDeviceByOffset(Converter.HexStringToUint(template.offset), 1, (byte)Int32.Parse(template.size));
                         return RegistersMaster.GetStringValueAfterMaskAndShift(retData,
                                                                                             Converter.HexStringToUint(template.mask),
                                                                                             Int32.Parse(template.shift));
@@ -3747,7 +3747,7 @@ namespace Intel.SSR.DataBase.Mdb
         {
             IHostInterface _hif = null;
             List<byte> extraBytes;
-            EEprom_AT24C02 retBuffer;
+            EEprom_AT24C02 eep;
             byte[] buffer;
             string retVal;
             try
@@ -3755,8 +3755,8 @@ namespace Intel.SSR.DataBase.Mdb
                 _hif = GetTargetHostInterface();
                 // Unlike the writer, extrabytes is split on ';' only here.
                 extraBytes = Converter.SplitStringToByteArray(template.extrabytes, new char[1] { ';' }, true);
-                retBuffer = new EEprom_AT24C02(extraBytes[0], extraBytes[1], extraBytes[2], _hif);
-                buffer = retBuffer.EepromReadByOffset(byte.Parse(Converter.Remove0x(template.offset), System.Globalization.NumberStyles.HexNumber), Int32.Parse(template.size));
+                eep = new EEprom_AT24C02(extraBytes[0], extraBytes[1], extraBytes[2], _hif);
+                buffer = eep.EepromReadByOffset(byte.Parse(Converter.Remove0x(template.offset), System.Globalization.NumberStyles.HexNumber), Int32.Parse(template.size));
                 retVal = RegistersMaster.GetStringValueAfterMaskAndShift(Converter.ByteArrayToUInt32(buffer, 0),
                                                                                                        Converter.HexStringToUint(template.mask),
                                                                                                        Int32.Parse(template.shift));
