@@ -66,7 +66,7 @@ namespace Intel.SSR.DataBase.Mdb
         private IDictionary<Intel.SSR.Services.I2C.I2CDevice, Intel.SSR.Services.I2C.I2CInterface> i2cConnectorsCashe = null;
 
         #region C'tor
-        private string pythonRetType = @"NR";
+        private string pythonRetType = ConstData.NR;
         public MDBReaderWriter()
         {
         }
@@ -389,7 +389,7 @@ namespace Intel.SSR.DataBase.Mdb
                     case "type1":
                         // Each type record is looked up by devid in ModulsDB.xml; a missing record
                         // leaves the result at NA and not NR.
-                        Type1 tp1 = ModulesDBMaster.GetType1(Converter.Remove0x(template.devid), "ModulsDB.xml");
+                        Type1 tp1 = ModulesDBMaster.GetType1(Converter.Remove0x(template.devid), DefaultPaths.pathToXmlDB);
                         if (tp1 == null)
                         {
                             break;
@@ -398,7 +398,7 @@ namespace Intel.SSR.DataBase.Mdb
                         retData = ReadType1(tp1, template, m);
                         break;
                     case "type2":
-                        Type2 tp2 = ModulesDBMaster.GetType2(Converter.Remove0x(template.devid), "ModulsDB.xml");
+                        Type2 tp2 = ModulesDBMaster.GetType2(Converter.Remove0x(template.devid), DefaultPaths.pathToXmlDB);
                         if (tp2 == null)
                         {
                             break;
@@ -407,7 +407,7 @@ namespace Intel.SSR.DataBase.Mdb
                         retData = ReadType2(tp2, template, m);
                         break;
                     case "type4":
-                        Type4 tp4 = ModulesDBMaster.GetType4(Converter.Remove0x(template.devid), "ModulsDB.xml");
+                        Type4 tp4 = ModulesDBMaster.GetType4(Converter.Remove0x(template.devid), DefaultPaths.pathToXmlDB);
                         if (tp4 == null)
                         {
                             break;
@@ -416,7 +416,7 @@ namespace Intel.SSR.DataBase.Mdb
                         retData = ReadType4(tp4, template, m);
                         break;
                     case "type3":
-                        Type3 tp3 = ModulesDBMaster.GetType3(Converter.Remove0x(template.devid), "ModulsDB.xml");
+                        Type3 tp3 = ModulesDBMaster.GetType3(Converter.Remove0x(template.devid), DefaultPaths.pathToXmlDB);
                         if (tp3 == null)
                         {
                             break;
@@ -696,7 +696,7 @@ namespace Intel.SSR.DataBase.Mdb
             // Suppress exception when PDU is not on site
             catch
             {
-                return "NR";
+                return ConstData.NR;
             }
             finally
             {
@@ -735,7 +735,7 @@ namespace Intel.SSR.DataBase.Mdb
             {
                 // Reset before each run so a script that prints no "$$" line yields NR and not the
                 // previous result. The field is shared, so concurrent runs overwrite each other.
-                pythonRetType = @"NR"; // by default we return NR
+                pythonRetType = ConstData.NR; // by default we return NR
                 if (!string.IsNullOrEmpty(template.python_version) && !string.IsNullOrEmpty(template.python_arguments))
                 {
                     // A set python_version selects C:\<version>\python.exe; arguments are passed
@@ -761,7 +761,7 @@ namespace Intel.SSR.DataBase.Mdb
             }
             catch (Exception)
             {
-                return "NR";
+                return ConstData.NR;
             }
         }
 
@@ -796,7 +796,7 @@ namespace Intel.SSR.DataBase.Mdb
             }
             catch (Exception)
             {
-                return "NR";
+                return ConstData.NR;
             }
             finally
             {
@@ -813,7 +813,7 @@ namespace Intel.SSR.DataBase.Mdb
             try
             {
                 // Same reset and selection as ReadDdr4SpdBytesPython.
-                pythonRetType = @"NR"; // by default we return NR
+                pythonRetType = ConstData.NR; // by default we return NR
                 if (!string.IsNullOrEmpty(template.python_version) && !string.IsNullOrEmpty(template.python_arguments))
                 {
                     pp = new PythonProcess(mStlibs, @"C:\" + template.python_version + @"\python.exe", template.python_arguments);
@@ -836,7 +836,7 @@ namespace Intel.SSR.DataBase.Mdb
             }
             catch (Exception)
             {
-                return "NR";
+                return ConstData.NR;
             }
         }
 
@@ -1206,7 +1206,7 @@ namespace Intel.SSR.DataBase.Mdb
 
                 return device.GetDeviceSerialNumber(cardNumber);
             }
-            return "NR";
+            return ConstData.NR;
 
         }
         
