@@ -1173,8 +1173,7 @@ namespace Intel.SSR.DataBase.Mdb
 
             if (childCardNumber == -1)
             {
-                bool isThConnected = intecDevices[cardNumber].IsThConnected;
-                return isThConnected.ToString();
+                return intecDevices[cardNumber].IsThConnected.ToString();
             }
             else
                 return intecDevices[cardNumber].Childs[childCardNumber].IsThConnected.ToString();
@@ -1445,8 +1444,7 @@ namespace Intel.SSR.DataBase.Mdb
 
         private string BiosversionPltcfgXmlSvBiosversionCliAccess(Template1 template, stlibs.stlibs m)
         {
-            string retData = ConstData.NR;
-            retData = BiosVersionPltcfgXmlSv(template);
+            string retData = BiosVersionPltcfgXmlSv(template);
             // Falls back to the CLI read only when the XML read gives nothing. That read always
             // returns NR here.
             if (string.IsNullOrEmpty(retData) || retData == ConstData.NR)
